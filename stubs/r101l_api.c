@@ -17,13 +17,25 @@
 #define _GNU_SOURCE
 #include <arpa/inet.h>
 #include <pthread.h>
+#include <stddef.h>
 #include <stdlib.h>
 #include <string.h>
 
 typedef void (*callback_t)(int fd, int canId, unsigned char cmd, int err_code, int len, void *data);
 
+typedef struct { int BaudRate, Power, Region, Frequency, WorkMode; } tagReaderBasicParam;
+typedef struct { int Interval; } tagReaderAutoParam;
+typedef struct { int Interval; } InvParam;
+typedef struct { int Pin, Level; } gpioinfo_s;
+
+static const tagReaderBasicParam basic_defaults = { 115200, 30, 1, 0, 0 };
+
 typedef struct reader {
-    int fd, canId, address;
+    int fd, canId, address, canBaudRate;
+    tagReaderBasicParam basic;
+    tagReaderAutoParam autoParam;
+    InvParam invParam;
+    int gpio[4];
 } reader_t;
 
 typedef struct port {
@@ -91,6 +103,9 @@ int openNetPort(const char *ip, int port, int *canId, int canNum)
         reader_t *r = &p->readers[i];
         r->fd = p->fd;
         r->canId = r->address = canId[i];
+        r->canBaudRate = 250000;
+        r->basic = basic_defaults;
+        r->autoParam.Interval = r->invParam.Interval = 100;
     }
     p->next = ports;
     ports = p;
@@ -123,3 +138,73 @@ int getReaderVersion(int fd, int address)
     answer(r, 1, 0, (int)strlen(version), version);
     return leave();
 }
+
+/* Answers a command that sets one int of the reader to value. */
+static int set_int(int fd, int address, int cmd, size_t offset, int value)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    *(int *)((char *)r + offset) = value;
+    answer(r, cmd, 0, 0, NULL);
+    return leave();
+}
+
+/* Answers a command that reports len bytes of the reader at offset. */
+static int get_bytes(int fd, int address, int cmd, size_t offset, int len)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    answer(r, cmd, 0, len, (char *)r + offset);
+    return leave();
+}
+
+/* Answers a command that replaces len bytes of the reader at offset by value. */
+static int set_bytes(int fd, int address, int cmd, size_t offset, const void *value, int len)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    memcpy((char *)r + offset, value, len);
+    answer(r, cmd, 0, 0, NULL);
+    return leave();
+}
+
+#define AT(field) offsetof(reader_t, field)
+
+int setCanId(int fd, int canID, int address) { return set_int(fd, address, 2, AT(canId), canID); }
+int setCanBaudRate(int fd, int baudRate, int address) { return set_int(fd, address, 3, AT(canBaudRate), baudRate); }
+int getCanId(int fd, int address) { return get_bytes(fd, address, 4, AT(canId), 4); }
+int getCanBaudRate(int fd, int address) { return get_bytes(fd, address, 5, AT(canBaudRate), 4); }
+int setAddress(int fd, int new_address, int address) { return set_int(fd, address, 6, AT(address), new_address); }
+int setBaudRate(int fd, int nBaudRate, int address) { return set_int(fd, address, 7, AT(basic.BaudRate), nBaudRate); }
+int setPower(int fd, int power, int address) { return set_int(fd, address, 8, AT(basic.Power), power); }
+int setRegion(int fd, int region, int address) { return set_int(fd, address, 9, AT(basic.Region), region); }
+int setWorkMode(int fd, int workmode, int address) { return set_int(fd, address, 10, AT(basic.WorkMode), workmode); }
+int getBasicParam(int fd, int address) { return get_bytes(fd, address, 11, AT(basic), sizeof(tagReaderBasicParam)); }
+int setBasicParam(int fd, tagReaderBasicParam *pParam, int address) { return set_bytes(fd, address, 12, AT(basic), pParam, sizeof *pParam); }
+int getAutoParam(int fd, int address) { return get_bytes(fd, address, 13, AT(autoParam), sizeof(tagReaderAutoParam)); }
+int setDefault(int fd, int address) { return set_bytes(fd, address, 14, AT(basic), &basic_defaults, sizeof basic_defaults); }
+int setAutoParam(int fd, tagReaderAutoParam *pParam, int address) { return set_bytes(fd, address, 15, AT(autoParam), pParam, sizeof *pParam); }
+int setFrequency(int fd, int Frequency, int address) { return set_int(fd, address, 16, AT(basic.Frequency), Frequency); }
+int getInvParam(int fd, int address) { return get_bytes(fd, address, 18, AT(invParam), sizeof(InvParam)); }
+int setInvParam(int fd, InvParam *pParam, int address) { return set_bytes(fd, address, 19, AT(invParam), pParam, sizeof *pParam); }
+
+/* getGpio fills Level of the given Pin and reports the pair; setGpio sets Level of Pin. */
+static int gpio(int fd, int address, int cmd, gpioinfo_s *info)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    int ok = info->Pin >= 0 && info->Pin < 4;
+    if (ok && cmd == 20)
+        info->Level = r->gpio[info->Pin];
+    else if (ok)
+        r->gpio[info->Pin] = info->Level;
+    answer(r, cmd, ok ? 0 : 4, ok && cmd == 20 ? (int)sizeof *info : 0, info);
+    return leave();
+}
+
+int getGpio(int fd, gpioinfo_s *gpioinfo, int address) { return gpio(fd, address, 20, gpioinfo); }
+int setGpio(int fd, gpioinfo_s *gpioinfo, int address) { return gpio(fd, address, 21, gpioinfo); }
