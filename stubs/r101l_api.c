@@ -16,10 +16,12 @@
  */
 #define _GNU_SOURCE
 #include <arpa/inet.h>
+#include <errno.h>
 #include <pthread.h>
 #include <stddef.h>
 #include <stdlib.h>
 #include <string.h>
+#include <time.h>
 
 typedef void (*callback_t)(int fd, int canId, unsigned char cmd, int err_code, int len, void *data);
 
@@ -30,12 +32,28 @@ typedef struct { int Pin, Level; } gpioinfo_s;
 
 static const tagReaderBasicParam basic_defaults = { 115200, 30, 1, 0, 0 };
 
+/* A tag's memory as Gen2 lays it out, 16-bit words stored high byte first: bank 0 kill and access
+ * passwords, bank 1 CRC, PC and the 12-byte EPC, bank 2 TID, bank 3 user memory. */
+typedef struct {
+    unsigned char mem[4][64];
+    int locked, killed;
+} tag_t;
+
+static const int bank_words[4] = { 4, 8, 6, 32 };
+
+/* A round loop of one reader; it ends when the reader's gen moves on or its port is closed. */
+typedef struct {
+    int fd, index, gen, cmd, offset, len;
+    unsigned char epc[12];
+} loop_t;
+
 typedef struct reader {
-    int fd, canId, address, canBaudRate;
+    int fd, index, gen, canId, address, canBaudRate;
     tagReaderBasicParam basic;
     tagReaderAutoParam autoParam;
     InvParam invParam;
     int gpio[4];
+    tag_t tags[3];
 } reader_t;
 
 typedef struct port {
@@ -45,9 +63,19 @@ typedef struct port {
 } port_t;
 
 static pthread_mutex_t lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
+static pthread_cond_t wake = PTHREAD_COND_INITIALIZER;
 static callback_t callback;
 static port_t *ports;
 static int last_fd;
+static unsigned int last_tid;
+
+static void put32(unsigned char *p, unsigned int v)
+{
+    p[0] = v >> 24;
+    p[1] = v >> 16;
+    p[2] = v >> 8;
+    p[3] = v;
+}
 
 static port_t *find_port(int fd)
 {
@@ -106,6 +134,17 @@ int openNetPort(const char *ip, int port, int *canId, int canNum)
         r->canBaudRate = 250000;
         r->basic = basic_defaults;
         r->autoParam.Interval = r->invParam.Interval = 100;
+        r->index = i;
+        for (int k = 0; k < 3; k++) {
+            tag_t *t = &r->tags[k];
+            t->mem[1][2] = 0x30; /* PC: a 6-word EPC */
+            t->mem[1][4] = 0xE2;
+            put32(t->mem[1] + 5, canId[i]);
+            t->mem[1][15] = k + 1;
+            t->mem[2][0] = 0xE2;
+            t->mem[2][1] = 0x80;
+            put32(t->mem[2] + 8, ++last_tid);
+        }
     }
     p->next = ports;
     ports = p;
@@ -122,6 +161,7 @@ void closeNetPort(int fd)
     port_t *p = *pp;
     if (p)
         *pp = p->next;
+    pthread_cond_broadcast(&wake);
     pthread_mutex_unlock(&lock);
     if (p) {
         free(p->readers);
@@ -208,3 +248,100 @@ static int gpio(int fd, int address, int cmd, gpioinfo_s *info)
 
 int getGpio(int fd, gpioinfo_s *gpioinfo, int address) { return gpio(fd, address, 20, gpioinfo); }
 int setGpio(int fd, gpioinfo_s *gpioinfo, int address) { return gpio(fd, address, 21, gpioinfo); }
+
+static reader_t *loop_reader(const loop_t *l)
+{
+    port_t *p = find_port(l->fd);
+    reader_t *r = p ? &p->readers[l->index] : NULL;
+    return r && r->gen == l->gen ? r : NULL;
+}
+
+/* Reports once each tag in the field whose EPC equals the loop's epc at bytes offset..offset+len-1. */
+static void run_round(const loop_t *l)
+{
+    reader_t *r;
+    for (int i = 0; i < 3 && (r = loop_reader(l)); i++) {
+        const unsigned char *epc = r->tags[i].mem[1] + 4;
+        if (!r->tags[i].killed && memcmp(epc + l->offset, l->epc + l->offset, l->len) == 0)
+            answer(r, l->cmd, 0, 12, epc);
+    }
+}
+
+static void *round_loop(void *arg)
+{
+    loop_t *l = arg;
+    reader_t *r;
+    pthread_mutex_lock(&lock);
+    while ((r = loop_reader(l))) {
+        int ms = l->cmd == 17 ? r->autoParam.Interval : r->invParam.Interval;
+        struct timespec at;
+        clock_gettime(CLOCK_REALTIME, &at);
+        run_round(l);
+        at.tv_sec += ms / 1000;
+        at.tv_nsec += (ms % 1000) * 1000000L;
+        if (at.tv_nsec >= 1000000000L) {
+            at.tv_sec++;
+            at.tv_nsec -= 1000000000L;
+        }
+        while (loop_reader(l) && pthread_cond_timedwait(&wake, &lock, &at) != ETIMEDOUT)
+            ;
+    }
+    pthread_mutex_unlock(&lock);
+    free(l);
+    return NULL;
+}
+
+/* Replaces the reader's round loop by one that runs rounds as cmd. */
+static int start(int fd, int address, int cmd, int epcLen, const unsigned char *epc, int offset, int len)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    if (offset < 0 || len < 0 || offset + len > epcLen || offset + len > 12) {
+        answer(r, cmd, 4, 0, NULL);
+        return leave();
+    }
+    loop_t *l = calloc(1, sizeof *l);
+    *l = (loop_t){ r->fd, r->index, ++r->gen, cmd, offset, len };
+    if (epc)
+        memcpy(l->epc, epc, offset + len);
+    pthread_cond_broadcast(&wake);
+    pthread_t thread;
+    pthread_create(&thread, NULL, round_loop, l);
+    pthread_detach(thread);
+    return leave();
+}
+
+static int stop(int fd, int address, int cmd)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    r->gen++;
+    pthread_cond_broadcast(&wake);
+    answer(r, cmd, 0, 0, NULL);
+    return leave();
+}
+
+int turnOnAutoMode(int fd, int onOroff, int address)
+{
+    return onOroff ? start(fd, address, 17, 0, NULL, 0, 0) : stop(fd, address, 17);
+}
+
+int inventoryOnce(int fd, int address)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    loop_t l = { r->fd, r->index, r->gen, 22 };
+    run_round(&l);
+    return leave();
+}
+
+int inventoryStart(int fd, int address) { return start(fd, address, 23, 0, NULL, 0, 0); }
+int inventoryStop(int fd, int address) { return stop(fd, address, 24); }
+
+int inventorySelectStart(int fd, int epcLen, const unsigned char *epc, int offset, int len, int address)
+{
+    return start(fd, address, 27, epcLen, epc, offset, len);
+}
