@@ -345,3 +345,90 @@ int inventorySelectStart(int fd, int epcLen, const unsigned char *epc, int offse
 {
     return start(fd, address, 27, epcLen, epc, offset, len);
 }
+
+static const unsigned char zero_password[4];
+
+static tag_t *find_tag(reader_t *r, int epcLen, const unsigned char *epc)
+{
+    for (int i = 0; i < 3 && epc && epcLen == 12; i++)
+        if (!r->tags[i].killed && memcmp(r->tags[i].mem[1] + 4, epc, 12) == 0)
+            return &r->tags[i];
+    return NULL;
+}
+
+static int password_is(const unsigned char *password, const unsigned char *stored)
+{
+    return memcmp(password ? password : zero_password, stored, 4) == 0;
+}
+
+/* Reads (25), writes (26, 31) or erases (30) len words of bank from word offset. */
+static int tag_memory(int fd, int address, int cmd, int epcLen, const unsigned char *epc,
+                      const unsigned char *password, int bank, int offset, int len, const unsigned char *data)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    tag_t *t = find_tag(r, epcLen, epc);
+    int err = !t ? 1
+            : bank < 0 || bank > 3 || offset < 0 || len < 0 || offset + len > bank_words[bank] ? 4
+            : cmd != 25 && (t->locked >> bank & 1) && !password_is(password, t->mem[0] + 4) ? 3 : 0;
+    unsigned char *words = err ? NULL : t->mem[bank] + offset * 2;
+    if (words && cmd == 30)
+        memset(words, 0, len * 2);
+    else if (words && cmd != 25)
+        memcpy(words, data, len * 2);
+    answer(r, cmd, err, words && cmd == 25 ? len * 2 : 0, words);
+    return leave();
+}
+
+int readTagData(int fd, int epcLen, const unsigned char *epc, const unsigned char *password,
+                int bank, int offset, int len, int address)
+{
+    return tag_memory(fd, address, 25, epcLen, epc, password, bank, offset, len, NULL);
+}
+
+int writeTagData(int fd, int epcLen, const unsigned char *epc, const unsigned char *password,
+                 int bank, int offset, int len, const unsigned char *data, int address)
+{
+    return tag_memory(fd, address, 26, epcLen, epc, password, bank, offset, len, data);
+}
+
+int blockEraseTagData(int fd, int epcLen, const unsigned char *epc, const unsigned char *password,
+                      int bank, int offset, int len, int address)
+{
+    return tag_memory(fd, address, 30, epcLen, epc, password, bank, offset, len, NULL);
+}
+
+int blockWriteTagData(int fd, int epcLen, const unsigned char *epc, const unsigned char *password,
+                      int bank, int offset, int len, const unsigned char *data, int address)
+{
+    return tag_memory(fd, address, 31, epcLen, epc, password, bank, offset, len, data);
+}
+
+/* Locks banks 0..3 by flag bits 0..3, given the access password. */
+int lockTag(int fd, int epcLen, const unsigned char *epc, const unsigned char *password, int flag, int address)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    tag_t *t = find_tag(r, epcLen, epc);
+    int err = !t ? 1 : !password_is(password, t->mem[0] + 4) ? 2 : 0;
+    if (!err)
+        t->locked = flag & 15;
+    answer(r, 28, err, 0, NULL);
+    return leave();
+}
+
+/* Takes the tag out of the field, given its kill password, which must not be zero. */
+int killTag(int fd, int epcLen, const unsigned char *epc, const unsigned char *password, int address)
+{
+    reader_t *r = enter(fd, address);
+    if (!r)
+        return -1;
+    tag_t *t = find_tag(r, epcLen, epc);
+    int err = !t ? 1 : !password_is(password, t->mem[0]) || password_is(zero_password, t->mem[0]) ? 2 : 0;
+    if (!err)
+        t->killed = 1;
+    answer(r, 29, err, 0, NULL);
+    return leave();
+}
