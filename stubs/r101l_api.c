@@ -179,17 +179,6 @@ int getReaderVersion(int fd, int address)
     return leave();
 }
 
-/* Answers a command that sets one int of the reader to value. */
-static int set_int(int fd, int address, int cmd, size_t offset, int value)
-{
-    reader_t *r = enter(fd, address);
-    if (!r)
-        return -1;
-    *(int *)((char *)r + offset) = value;
-    answer(r, cmd, 0, 0, NULL);
-    return leave();
-}
-
 /* Answers a command that reports len bytes of the reader at offset. */
 static int get_bytes(int fd, int address, int cmd, size_t offset, int len)
 {
@@ -213,21 +202,21 @@ static int set_bytes(int fd, int address, int cmd, size_t offset, const void *va
 
 #define AT(field) offsetof(reader_t, field)
 
-int setCanId(int fd, int canID, int address) { return set_int(fd, address, 2, AT(canId), canID); }
-int setCanBaudRate(int fd, int baudRate, int address) { return set_int(fd, address, 3, AT(canBaudRate), baudRate); }
+int setCanId(int fd, int canID, int address) { return set_bytes(fd, address, 2, AT(canId), &canID, sizeof canID); }
+int setCanBaudRate(int fd, int baudRate, int address) { return set_bytes(fd, address, 3, AT(canBaudRate), &baudRate, sizeof baudRate); }
 int getCanId(int fd, int address) { return get_bytes(fd, address, 4, AT(canId), 4); }
 int getCanBaudRate(int fd, int address) { return get_bytes(fd, address, 5, AT(canBaudRate), 4); }
-int setAddress(int fd, int new_address, int address) { return set_int(fd, address, 6, AT(address), new_address); }
-int setBaudRate(int fd, int nBaudRate, int address) { return set_int(fd, address, 7, AT(basic.BaudRate), nBaudRate); }
-int setPower(int fd, int power, int address) { return set_int(fd, address, 8, AT(basic.Power), power); }
-int setRegion(int fd, int region, int address) { return set_int(fd, address, 9, AT(basic.Region), region); }
-int setWorkMode(int fd, int workmode, int address) { return set_int(fd, address, 10, AT(basic.WorkMode), workmode); }
+int setAddress(int fd, int new_address, int address) { return set_bytes(fd, address, 6, AT(address), &new_address, sizeof new_address); }
+int setBaudRate(int fd, int nBaudRate, int address) { return set_bytes(fd, address, 7, AT(basic.BaudRate), &nBaudRate, sizeof nBaudRate); }
+int setPower(int fd, int power, int address) { return set_bytes(fd, address, 8, AT(basic.Power), &power, sizeof power); }
+int setRegion(int fd, int region, int address) { return set_bytes(fd, address, 9, AT(basic.Region), &region, sizeof region); }
+int setWorkMode(int fd, int workmode, int address) { return set_bytes(fd, address, 10, AT(basic.WorkMode), &workmode, sizeof workmode); }
 int getBasicParam(int fd, int address) { return get_bytes(fd, address, 11, AT(basic), sizeof(tagReaderBasicParam)); }
 int setBasicParam(int fd, tagReaderBasicParam *pParam, int address) { return set_bytes(fd, address, 12, AT(basic), pParam, sizeof *pParam); }
 int getAutoParam(int fd, int address) { return get_bytes(fd, address, 13, AT(autoParam), sizeof(tagReaderAutoParam)); }
 int setDefault(int fd, int address) { return set_bytes(fd, address, 14, AT(basic), &basic_defaults, sizeof basic_defaults); }
 int setAutoParam(int fd, tagReaderAutoParam *pParam, int address) { return set_bytes(fd, address, 15, AT(autoParam), pParam, sizeof *pParam); }
-int setFrequency(int fd, int Frequency, int address) { return set_int(fd, address, 16, AT(basic.Frequency), Frequency); }
+int setFrequency(int fd, int Frequency, int address) { return set_bytes(fd, address, 16, AT(basic.Frequency), &Frequency, sizeof Frequency); }
 int getInvParam(int fd, int address) { return get_bytes(fd, address, 18, AT(invParam), sizeof(InvParam)); }
 int setInvParam(int fd, InvParam *pParam, int address) { return set_bytes(fd, address, 19, AT(invParam), pParam, sizeof *pParam); }
 
