@@ -50,7 +50,7 @@ namespace UHFReader.Tests
             Reply[] two = WaitFor(fd, 23, 6);
             Assert.All(two, r => Assert.Equal(1, r.CanId));
             Assert.Equal(0, r101l_api.inventoryStop(fd, 1));
-            Assert.Equal((byte)24, Sdk.Of(fd).Last().Cmd);
+            Sdk.Last(fd, 24);
             AssertNothingMoreArrives(fd);
 
             r101l_api.inventoryStart(fd, 2);

@@ -40,5 +40,13 @@ namespace UHFReader.Tests
         {
             return replies.Where(r => r.Fd == fd).ToArray();
         }
+
+        // The newest reply of fd, which must answer cmd.
+        public static Reply Last(int fd, byte cmd)
+        {
+            Reply reply = Of(fd).Last();
+            Assert.Equal(cmd, reply.Cmd);
+            return reply;
+        }
     }
 }

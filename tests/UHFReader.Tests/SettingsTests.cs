@@ -9,8 +9,8 @@ namespace UHFReader.Tests
     {
         static Reply Last(int fd, byte cmd)
         {
-            Reply reply = Sdk.Of(fd).Last();
-            Assert.Equal((cmd, 0), (reply.Cmd, reply.Err));
+            Reply reply = Sdk.Last(fd, cmd);
+            Assert.Equal(0, reply.Err);
             return reply;
         }
 
@@ -98,8 +98,7 @@ namespace UHFReader.Tests
 
             gpioinfo_s bad = new gpioinfo_s { Pin = 4, Level = 1 };
             r101l_api.setGpio(fd, ref bad, 3);
-            Assert.Equal((byte)21, Sdk.Of(fd).Last().Cmd);
-            Assert.Equal(4, Sdk.Of(fd).Last().Err);
+            Assert.Equal(4, Sdk.Last(fd, 21).Err);
             r101l_api.closeNetPort(fd);
         }
     }

@@ -15,17 +15,10 @@ namespace UHFReader.Tests
             return Sdk.Of(fd).Skip(seen).Select(r => r.Data).ToArray();
         }
 
-        static Reply Last(int fd, byte cmd)
-        {
-            Reply reply = Sdk.Of(fd).Last();
-            Assert.Equal(cmd, reply.Cmd);
-            return reply;
-        }
-
         static byte[] Read(int fd, byte[] epc, int bank, int offset, int len)
         {
             Assert.Equal(0, r101l_api.readTagData(fd, 12, epc, NoPassword, bank, offset, len, 6));
-            Reply reply = Last(fd, 25);
+            Reply reply = Sdk.Last(fd, 25);
             Assert.Equal(0, reply.Err);
             return reply.Data;
         }
@@ -61,11 +54,11 @@ namespace UHFReader.Tests
             int fd = Sdk.Open(6);
             byte[] epc = Inventory(fd)[0];
             r101l_api.readTagData(fd, 12, new byte[12], NoPassword, 3, 0, 1, 6);
-            Assert.Equal(1, Last(fd, 25).Err);
+            Assert.Equal(1, Sdk.Last(fd, 25).Err);
             r101l_api.writeTagData(fd, 12, epc, NoPassword, 4, 0, 1, new byte[2], 6);
-            Assert.Equal(4, Last(fd, 26).Err);
+            Assert.Equal(4, Sdk.Last(fd, 26).Err);
             r101l_api.readTagData(fd, 12, epc, NoPassword, 2, 5, 2, 6);
-            Assert.Equal(4, Last(fd, 25).Err);
+            Assert.Equal(4, Sdk.Last(fd, 25).Err);
             r101l_api.closeNetPort(fd);
         }
 
@@ -76,18 +69,18 @@ namespace UHFReader.Tests
             byte[] epc = Inventory(fd)[2];
             r101l_api.writeTagData(fd, 12, epc, NoPassword, 0, 2, 2, Password, 6);
             r101l_api.lockTag(fd, 12, epc, NoPassword, 0b1000, 6);
-            Assert.Equal(2, Last(fd, 28).Err);
+            Assert.Equal(2, Sdk.Last(fd, 28).Err);
             r101l_api.lockTag(fd, 12, epc, Password, 0b1000, 6);
-            Assert.Equal(0, Last(fd, 28).Err);
+            Assert.Equal(0, Sdk.Last(fd, 28).Err);
 
             r101l_api.writeTagData(fd, 12, epc, NoPassword, 3, 0, 1, new byte[] { 7, 7 }, 6);
-            Assert.Equal(3, Last(fd, 26).Err);
+            Assert.Equal(3, Sdk.Last(fd, 26).Err);
             r101l_api.blockEraseTagData(fd, 12, epc, NoPassword, 3, 0, 1, 6);
-            Assert.Equal(3, Last(fd, 30).Err);
+            Assert.Equal(3, Sdk.Last(fd, 30).Err);
             r101l_api.writeTagData(fd, 12, epc, NoPassword, 2, 0, 1, new byte[] { 7, 7 }, 6);
-            Assert.Equal(0, Last(fd, 26).Err);
+            Assert.Equal(0, Sdk.Last(fd, 26).Err);
             r101l_api.blockWriteTagData(fd, 12, epc, Password, 3, 0, 1, new byte[] { 8, 8 }, 6);
-            Assert.Equal(0, Last(fd, 31).Err);
+            Assert.Equal(0, Sdk.Last(fd, 31).Err);
             Assert.Equal(new byte[] { 8, 8 }, Read(fd, epc, 3, 0, 1));
             r101l_api.closeNetPort(fd);
         }
@@ -98,17 +91,17 @@ namespace UHFReader.Tests
             int fd = Sdk.Open(6);
             byte[] epc = Inventory(fd)[0];
             r101l_api.killTag(fd, 12, epc, NoPassword, 6);
-            Assert.Equal(2, Last(fd, 29).Err);
+            Assert.Equal(2, Sdk.Last(fd, 29).Err);
             r101l_api.writeTagData(fd, 12, epc, NoPassword, 0, 0, 2, Password, 6);
             r101l_api.killTag(fd, 12, epc, NoPassword, 6);
-            Assert.Equal(2, Last(fd, 29).Err);
+            Assert.Equal(2, Sdk.Last(fd, 29).Err);
             r101l_api.killTag(fd, 12, epc, Password, 6);
-            Assert.Equal(0, Last(fd, 29).Err);
+            Assert.Equal(0, Sdk.Last(fd, 29).Err);
 
             Assert.DoesNotContain(epc, Inventory(fd));
             Assert.Equal(2, Inventory(fd).Length);
             r101l_api.readTagData(fd, 12, epc, NoPassword, 3, 0, 1, 6);
-            Assert.Equal(1, Last(fd, 25).Err);
+            Assert.Equal(1, Sdk.Last(fd, 25).Err);
             r101l_api.closeNetPort(fd);
         }
     }
