@@ -8,7 +8,7 @@ namespace UHFReader.Example
     {
         // Kept in a field so that the delegate stays alive while the SDK calls it.
         static readonly r101l_api.CallbackDelegate callback = OnReply;
-        static byte[] foundEpc;
+        static volatile byte[] foundEpc;
 
         static void OnReply(int fd, int canId, byte cmd, int err_code, int len, IntPtr data)
         {
@@ -38,11 +38,23 @@ namespace UHFReader.Example
             r101l_api.getBasicParam(fd, 1);
             Console.WriteLine("inventoryOnce:");
             r101l_api.inventoryOnce(fd, 1);
+            // The inventory's reply may come through the callback after inventoryOnce returns.
+            for (int i = 0; i < 20 && foundEpc == null; i++)
+            {
+                Thread.Sleep(50);
+            }
 
             byte[] password = new byte[4];
-            Console.WriteLine("writeTagData to user memory, readTagData:");
-            r101l_api.writeTagData(fd, foundEpc.Length, foundEpc, password, 3, 0, 2, new byte[] { 0xCA, 0xFE, 0xBE, 0xEF }, 1);
-            r101l_api.readTagData(fd, foundEpc.Length, foundEpc, password, 3, 0, 2, 1);
+            if (foundEpc == null)
+            {
+                Console.WriteLine("no tag in range: writeTagData and readTagData skipped");
+            }
+            else
+            {
+                Console.WriteLine("writeTagData to user memory, readTagData:");
+                r101l_api.writeTagData(fd, foundEpc.Length, foundEpc, password, 3, 0, 2, new byte[] { 0xCA, 0xFE, 0xBE, 0xEF }, 1);
+                r101l_api.readTagData(fd, foundEpc.Length, foundEpc, password, 3, 0, 2, 1);
+            }
 
             Console.WriteLine("inventoryStart, inventoryStop:");
             r101l_api.inventoryStart(fd, 2);
