@@ -12,11 +12,11 @@ namespace UHFReader
         {
             if (Is64Bit())
             {
-                r101l_api_dornerix_64.sdk_init(mode, pfnCallback);
+                r101l_api_64.sdk_init(mode, pfnCallback);
             }
             else
             {
-                r101l_api_dornerix_32.sdk_init(mode, pfnCallback);
+                r101l_api_32.sdk_init(mode, pfnCallback);
             }
         }
 
@@ -39,11 +39,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.openNetPort(nTargetAddress, nTargetPort, canId, canNum);
+                ret = r101l_api_64.openNetPort(nTargetAddress, nTargetPort, canId, canNum);
             }
             else
             {
-                ret = r101l_api_dornerix_32.openNetPort(nTargetAddress, nTargetPort, canId, canNum);
+                ret = r101l_api_32.openNetPort(nTargetAddress, nTargetPort, canId, canNum);
             }
             return ret;
         }
@@ -52,11 +52,11 @@ namespace UHFReader
         {
             if (Is64Bit())
             {
-                r101l_api_dornerix_64.closeNetPort(fd);
+                r101l_api_64.closeNetPort(fd);
             }
             else
             {
-                r101l_api_dornerix_32.closeNetPort(fd);
+                r101l_api_32.closeNetPort(fd);
             }
         }
 
@@ -65,11 +65,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getReaderVersion(fd, address);
+                ret = r101l_api_64.getReaderVersion(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getReaderVersion(fd, address);
+                ret = r101l_api_32.getReaderVersion(fd, address);
             }
             return ret;
         }
@@ -79,11 +79,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setCanId(fd, canID, address);
+                ret = r101l_api_64.setCanId(fd, canID, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setCanId(fd, canID, address);
+                ret = r101l_api_32.setCanId(fd, canID, address);
             }
             return ret;
         }
@@ -93,11 +93,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setCanBaudRate(fd, baudRate, address);
+                ret = r101l_api_64.setCanBaudRate(fd, baudRate, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setCanBaudRate(fd, baudRate, address);
+                ret = r101l_api_32.setCanBaudRate(fd, baudRate, address);
             }
             return ret;
         }
@@ -107,11 +107,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getCanId(fd, address);
+                ret = r101l_api_64.getCanId(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getCanId(fd, address);
+                ret = r101l_api_32.getCanId(fd, address);
             }
             return ret;
         }
@@ -121,11 +121,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getCanBaudRate(fd, address);
+                ret = r101l_api_64.getCanBaudRate(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getCanBaudRate(fd, address);
+                ret = r101l_api_32.getCanBaudRate(fd, address);
             }
             return ret;
         }
@@ -135,11 +135,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setAddress(fd, new_address, address);
+                ret = r101l_api_64.setAddress(fd, new_address, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setAddress(fd, new_address, address);
+                ret = r101l_api_32.setAddress(fd, new_address, address);
             }
             return ret;
         }
@@ -149,11 +149,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setBaudRate(fd, nBaudRate, address);
+                ret = r101l_api_64.setBaudRate(fd, nBaudRate, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setBaudRate(fd, nBaudRate, address);
+                ret = r101l_api_32.setBaudRate(fd, nBaudRate, address);
             }
             return ret;
         }
@@ -163,11 +163,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setPower(fd, power, address);
+                ret = r101l_api_64.setPower(fd, power, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setPower(fd, power, address);
+                ret = r101l_api_32.setPower(fd, power, address);
             }
             return ret;
         }
@@ -177,11 +177,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setRegion(fd, region, address);
+                ret = r101l_api_64.setRegion(fd, region, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setRegion(fd, region, address);
+                ret = r101l_api_32.setRegion(fd, region, address);
             }
             return ret;
         }
@@ -191,11 +191,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setWorkMode(fd, workmode, address);
+                ret = r101l_api_64.setWorkMode(fd, workmode, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setWorkMode(fd, workmode, address);
+                ret = r101l_api_32.setWorkMode(fd, workmode, address);
             }
             return ret;
         }
@@ -205,11 +205,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getBasicParam(fd, address);
+                ret = r101l_api_64.getBasicParam(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getBasicParam(fd, address);
+                ret = r101l_api_32.getBasicParam(fd, address);
             }
             return ret;
         }
@@ -219,11 +219,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setBasicParam(fd, ref pParam, address);
+                ret = r101l_api_64.setBasicParam(fd, ref pParam, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setBasicParam(fd, ref pParam, address);
+                ret = r101l_api_32.setBasicParam(fd, ref pParam, address);
             }
             return ret;
         }
@@ -233,11 +233,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getAutoParam(fd, address);
+                ret = r101l_api_64.getAutoParam(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getAutoParam(fd, address);
+                ret = r101l_api_32.getAutoParam(fd, address);
             }
             return ret;
         }
@@ -247,11 +247,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setDefault(fd, address);
+                ret = r101l_api_64.setDefault(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setDefault(fd, address);
+                ret = r101l_api_32.setDefault(fd, address);
             }
             return ret;
         }
@@ -261,11 +261,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setAutoParam(fd, ref pParam, address);
+                ret = r101l_api_64.setAutoParam(fd, ref pParam, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setAutoParam(fd, ref pParam, address);
+                ret = r101l_api_32.setAutoParam(fd, ref pParam, address);
             }
             return ret;
         }
@@ -275,11 +275,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setFrequency(fd, Frequency, address);
+                ret = r101l_api_64.setFrequency(fd, Frequency, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setFrequency(fd, Frequency, address);
+                ret = r101l_api_32.setFrequency(fd, Frequency, address);
             }
             return ret;
         }
@@ -289,11 +289,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.turnOnAutoMode(fd, onOroff, address);
+                ret = r101l_api_64.turnOnAutoMode(fd, onOroff, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.turnOnAutoMode(fd, onOroff, address);
+                ret = r101l_api_32.turnOnAutoMode(fd, onOroff, address);
             }
             return ret;
         }
@@ -303,11 +303,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getInvParam(fd, address);
+                ret = r101l_api_64.getInvParam(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getInvParam(fd, address);
+                ret = r101l_api_32.getInvParam(fd, address);
             }
             return ret;
         }
@@ -317,11 +317,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setInvParam(fd, ref pParam, address);
+                ret = r101l_api_64.setInvParam(fd, ref pParam, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setInvParam(fd, ref pParam, address);
+                ret = r101l_api_32.setInvParam(fd, ref pParam, address);
             }
             return ret;
         }
@@ -331,11 +331,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.getGpio(fd, ref gpioinfo, address);
+                ret = r101l_api_64.getGpio(fd, ref gpioinfo, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.getGpio(fd, ref gpioinfo, address);
+                ret = r101l_api_32.getGpio(fd, ref gpioinfo, address);
             }
             return ret;
         }
@@ -345,11 +345,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.setGpio(fd, ref gpioinfo, address);
+                ret = r101l_api_64.setGpio(fd, ref gpioinfo, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.setGpio(fd, ref gpioinfo, address);
+                ret = r101l_api_32.setGpio(fd, ref gpioinfo, address);
             }
             return ret;
         }
@@ -359,11 +359,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.inventoryOnce(fd, address);
+                ret = r101l_api_64.inventoryOnce(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.inventoryOnce(fd, address);
+                ret = r101l_api_32.inventoryOnce(fd, address);
             }
             return ret;
         }
@@ -373,11 +373,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.inventoryStart(fd, address);
+                ret = r101l_api_64.inventoryStart(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.inventoryStart(fd, address);
+                ret = r101l_api_32.inventoryStart(fd, address);
             }
             return ret;
         }
@@ -387,11 +387,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.inventoryStop(fd, address);
+                ret = r101l_api_64.inventoryStop(fd, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.inventoryStop(fd, address);
+                ret = r101l_api_32.inventoryStop(fd, address);
             }
             return ret;
         }
@@ -403,11 +403,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.readTagData(fd, epcLen, epc,password, bank, offset, len, address);
+                ret = r101l_api_64.readTagData(fd, epcLen, epc,password, bank, offset, len, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.readTagData(fd, epcLen, epc, password, bank, offset, len, address);
+                ret = r101l_api_32.readTagData(fd, epcLen, epc, password, bank, offset, len, address);
             }
             return ret;
         }
@@ -420,14 +420,14 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.writeTagData(fd, epcLen, epc,
+                ret = r101l_api_64.writeTagData(fd, epcLen, epc,
                                                         password, bank,
                                                         offset, len,
                                                         data,address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.writeTagData(fd, epcLen, epc,
+                ret = r101l_api_32.writeTagData(fd, epcLen, epc,
                                                         password, bank,
                                                         offset, len,
                                                         data, address);
@@ -441,12 +441,12 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.inventorySelectStart(fd, epcLen, epc,
+                ret = r101l_api_64.inventorySelectStart(fd, epcLen, epc,
                                                         offset, len, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.inventorySelectStart(fd, epcLen, epc,
+                ret = r101l_api_32.inventorySelectStart(fd, epcLen, epc,
                                                         offset, len, address);
             }
             return ret;
@@ -458,12 +458,12 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.lockTag(fd, epcLen, epc,
+                ret = r101l_api_64.lockTag(fd, epcLen, epc,
                                                 password, flag, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.lockTag(fd, epcLen, epc,
+                ret = r101l_api_32.lockTag(fd, epcLen, epc,
                                                 password, flag, address);
             }
             return ret;
@@ -475,11 +475,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.killTag(fd, epcLen, epc,password, address);
+                ret = r101l_api_64.killTag(fd, epcLen, epc,password, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.killTag(fd, epcLen, epc,password, address);
+                ret = r101l_api_32.killTag(fd, epcLen, epc,password, address);
             }
             return ret;
         }
@@ -494,11 +494,11 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.blockEraseTagData(fd, epcLen, epc, password, bank, offset, len,   address);
+                ret = r101l_api_64.blockEraseTagData(fd, epcLen, epc, password, bank, offset, len,   address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.blockEraseTagData(fd, epcLen, epc, password, bank, offset, len, address);
+                ret = r101l_api_32.blockEraseTagData(fd, epcLen, epc, password, bank, offset, len, address);
             }
             return ret;
         }
@@ -513,19 +513,19 @@ namespace UHFReader
             int ret = -1;
             if (Is64Bit())
             {
-                ret = r101l_api_dornerix_64.blockWriteTagData(fd, epcLen, epc, password,
+                ret = r101l_api_64.blockWriteTagData(fd, epcLen, epc, password,
                                     bank, offset, len, data, address);
             }
             else
             {
-                ret = r101l_api_dornerix_32.blockWriteTagData(fd, epcLen, epc, password,
+                ret = r101l_api_32.blockWriteTagData(fd, epcLen, epc, password,
                                     bank, offset, len, data, address);
             }
             return ret;
         }
     }
 
-    class r101l_api_dornerix_32
+    class r101l_api_32
     {
         [DllImport("r101l_api_32.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void sdk_init(int mode, r101l_api.CallbackDelegate pfnCallback);
@@ -649,7 +649,7 @@ namespace UHFReader
                         int address);
     }
 
-    class r101l_api_dornerix_64
+    class r101l_api_64
     {
         [DllImport("r101l_api_64.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void sdk_init(int mode, r101l_api.CallbackDelegate pfnCallback);
