@@ -22,16 +22,7 @@ namespace UHFReader
 
         public static bool Is64Bit()
         {
-            bool ret = false;
-            if (8 == IntPtr.Size)
-            {
-                ret = true;
-            }
-            else
-            {
-                ret = false;
-            }
-            return ret;
+            return 8 == IntPtr.Size;
         }
 
         public static int openNetPort(string nTargetAddress, int nTargetPort, int[] canId, int canNum)
