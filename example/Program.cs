@@ -44,16 +44,18 @@ namespace UHFReader.Example
                 Thread.Sleep(50);
             }
 
+            // One copy, so that a later tag report cannot send the write and the read to different tags.
+            byte[] epc = foundEpc;
             byte[] password = new byte[4];
-            if (foundEpc == null)
+            if (epc == null)
             {
                 Console.WriteLine("no tag in range: writeTagData and readTagData skipped");
             }
             else
             {
                 Console.WriteLine("writeTagData to user memory, readTagData:");
-                r101l_api.writeTagData(fd, foundEpc.Length, foundEpc, password, 3, 0, 2, new byte[] { 0xCA, 0xFE, 0xBE, 0xEF }, 1);
-                r101l_api.readTagData(fd, foundEpc.Length, foundEpc, password, 3, 0, 2, 1);
+                r101l_api.writeTagData(fd, epc.Length, epc, password, 3, 0, 2, new byte[] { 0xCA, 0xFE, 0xBE, 0xEF }, 1);
+                r101l_api.readTagData(fd, epc.Length, epc, password, 3, 0, 2, 1);
             }
 
             Console.WriteLine("inventoryStart, inventoryStop:");
